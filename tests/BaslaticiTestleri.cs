@@ -2,7 +2,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
 using Xunit;
 
 public class BaslaticiTestleri
@@ -19,8 +18,7 @@ public class BaslaticiTestleri
             surec.WaitForExit();
             Assert.Equal(0, surec.ExitCode);
         }
-        // The launcher does not wait for the app, so its log is awaited.
-        for (int i = 0; i < 100 && !File.Exists(gunluk); i++) Thread.Sleep(200);
+        Assert.True(Yardimci.DosyayiBekle(gunluk));
         string[] satirlar = File.ReadAllLines(gunluk);
         Assert.Equal(new[] { "  [a\"b]", "  [c\\]", "  [d e]", "  []" }, satirlar.Skip(1));
     }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
@@ -67,8 +66,7 @@ public class KurulumTestleri
         Assert.True(pencere.IsDisposed);
         // Başlat started the installed launcher, which started the app in the install folder.
         string uygulamaGunlugu = Path.Combine(klasor, "veri", "log", "nesting.log");
-        for (int i = 0; i < 100 && !File.Exists(uygulamaGunlugu); i++) Thread.Sleep(200);
-        Assert.True(File.Exists(uygulamaGunlugu));
+        Assert.True(Yardimci.DosyayiBekle(uygulamaGunlugu));
     }
 
     [Fact]

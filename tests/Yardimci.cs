@@ -27,6 +27,13 @@ static class Yardimci
         return Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "norvabex-test-" + Guid.NewGuid().ToString("N"))).FullName;
     }
 
+    // The launcher does not wait for the app, so a file that the app writes is awaited (20 s at most).
+    internal static bool DosyayiBekle(string yol)
+    {
+        for (int i = 0; i < 100 && !File.Exists(yol); i++) System.Threading.Thread.Sleep(200);
+        return File.Exists(yol);
+    }
+
     // Runs calistir on this thread while a WinForms timer closes each message box that opens,
     // keeping its text (Mono's message box form holds it in msgbox_text), and otherwise calls
     // adim. After two minutes it closes every open form.
