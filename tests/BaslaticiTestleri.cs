@@ -9,7 +9,7 @@ public class BaslaticiTestleri
     [Fact]
     public void ProgramKlasorundenUygulamayiArgumanlariylaBaslatir()
     {
-        string program = Path.Combine(Yardimci.Kok, "001_part", "bin", "program");
+        string program = Path.Combine(Yardimci.Kok, "Baslatici", "bin", "program");
         string gunluk = Path.Combine(program, "veri", "log", "nesting.log");
         File.Delete(gunluk);
 
