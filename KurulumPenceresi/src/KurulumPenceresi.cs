@@ -351,10 +351,10 @@ internal sealed class KurulumPenceresi : Form
         if (satir.IndexOf("Klasor", StringComparison.OrdinalIgnoreCase) >= 0)
         {
             // "Klasor ======== : C:\..." gibi bir satır gelirse yolu yakala.
-            int iki = satir.IndexOf(':');
+            int ikiNokta = satir.IndexOf(':');
             // Overrides the default target folder that UygulamayiBaslat later uses. The split is
             // on the first ':', so "Klasor ==== : C:\X" yields "C:\X" and the drive colon is kept.
-            if (iki > 0) _hedefKlasor = satir.Substring(iki + 1).Trim();
+            if (ikiNokta > 0) _hedefKlasor = satir.Substring(ikiNokta + 1).Trim();
         }
     }
 
