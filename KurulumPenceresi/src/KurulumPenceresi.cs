@@ -137,8 +137,7 @@ internal sealed class KurulumPenceresi : Form
             // non-administrator, which leads to the portable install.
             using (WindowsIdentity kimlik = WindowsIdentity.GetCurrent())
             {
-                WindowsPrincipal yet = new WindowsPrincipal(kimlik);
-                return yet.IsInRole(WindowsBuiltInRole.Administrator);
+                return new WindowsPrincipal(kimlik).IsInRole(WindowsBuiltInRole.Administrator);
             }
         }
         catch { return false; }
